@@ -35,7 +35,7 @@ namespace Modbus_Poll_CS
         private string GetToolTip()
         {
             var text = $"Рег. {_info.Address.address}";
-            if (_info.IsRW && _info.Access != AccessLevel.RWonStart) text += $"  ({Utilities.AccessLevelToString(_info.Access)})";
+            if (_info.IsRW && _info.Access != AccessLevel.Any) text += $"  ({Utilities.AccessLevelToString(_info.Access)})";
             if (_info.HWAddr != string.Empty) text += $"\n({_info.HWAddr})";
             return text;
         }

@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using MBView.Controls;
+using ComboBox = System.Windows.Forms.ComboBox;
 using ModBusPlusComponent;
 
 namespace Modbus_Poll_CS

@@ -55,7 +55,7 @@ namespace Modbus_Poll_CS
             }
             // Writable registers with a standard access level show that level; all others list
             // every choice in the tooltip instead.
-            if (_info.IsRW && _info.Access != AccessLevel.Cusom)
+            if (_info.IsRW && _info.Access != AccessLevel.Any)
             {
                 bldr.Append($"  ({_info.Access.AccessLevelToString()})");
             }

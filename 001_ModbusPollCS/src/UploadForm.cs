@@ -93,7 +93,7 @@ namespace Modbus_Poll_CS
                 {
                     foreach (var (address, value) in _values)
                     {
-                        _mb.Write(_slaveId, address, ModBusPlus.WriteMode.Multi, value);
+                        _mb.Write(_slaveId, address, ModBusPlus.WriteMode.Auto, value);
                         written++;
                         
                         // Percent done, for example 3 of 8 gives 37. With no values the loop never

@@ -13,7 +13,7 @@ namespace MBView
             return value;
         }
 
-        public static string AccessLevelToString(AccessLevel level){
+        public static string AccessLevelToString(this AccessLevel level){
             switch(level){
                 case AccessLevel.None:
                     return "";

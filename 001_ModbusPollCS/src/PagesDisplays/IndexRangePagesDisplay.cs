@@ -89,7 +89,7 @@ namespace Modbus_Poll_CS.PagesDisplays {
                 if (_info == null || !_info.RegisterRows.ContainsKey(i + start)) {
                     controls.Display = new DefaultDisplay(i + start);
                 } else {
-                    PageRegisterRow row = _info.RegisterRows[i + start];
+                    IRowDisplay row = _info.RegisterRows[i + start];
                     row.Apply(controls, null);
                 }
 

@@ -15,7 +15,7 @@ namespace MBView.Controls
 
         private Button commitBtn;
         private Button cancelBtn;
-        private ComboBox _combo;
+        private System.Windows.Forms.ComboBox _combo;
         private Label _description;
         private Label _regIndex;
         private ControlData _data;

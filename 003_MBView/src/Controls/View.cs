@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using MBView.Controls.Updaters;
-using ModBusPlusComponent.ModBusPlus;
+using static ModBusPlusComponent.ModBusPlus;
 
 namespace MBView.Controls
 {

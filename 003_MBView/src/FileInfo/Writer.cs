@@ -128,10 +128,10 @@ namespace MBView.FileInfo
                 .Append(data.height)
                 .Append(ControlDisplayTypeToString(data.displayType))
                 .Append(ControlValueDisplayTypeToString(data.valueDisplayType))
-                .Append(data.monitorAddress)
-                .Append(data.writeAddress)
+                .Append(AddressToString(data.monitorAddress))
+                .Append(AddressToString(data.writeAddress))
                 .Append(ControlWriteModeToString(data.writeMode))
-                .Append(data.visibilityAddress)
+                .Append(AddressToString(data.visibilityAddress))
                 .Append(data.fontFamily)
                 .Append(data.fontSize > 0 ? data.fontSize.ToString() : "")
                 .Append(data.foreColor);
@@ -148,6 +148,11 @@ namespace MBView.FileInfo
             }
             return builder.ToString();
         }
+
+        /// <summary>
+        /// An unset address is written as an empty field, which the reader takes as unset.
+        /// </summary>
+        private static string AddressToString(BitAddress address) => address ? address.ToString() : string.Empty;
 
         public Writer(string path) : base(path)
         {

@@ -22,7 +22,7 @@ namespace MBView.Controls.Updaters
 
             var value = _data.states[idx].value;
             // B2 elements use the double-bit write mode so the value is written to both bits.
-            Write(_data.valueDisplayType == ControlData.ValueDisplayType.B2 ? WriteMode.DblReset : WriteMode.Reset, value);
+            Write(_data.valueDisplayType == ControlData.ValueDisplayType.B2 ? WriteMode.DoubleBit : WriteMode.SingleBit, value);
         }
 
         private Controls.ComboBox Combo => _control as Controls.ComboBox;

@@ -217,29 +217,29 @@ namespace MBView.Controls.Updaters
 
         private void WriteIncrementedValueHandler(object sender, EventArgs e)
         {
-            Write(WriteMode.Inc, _data.value);
+            Write(WriteMode.Increment, _data.value);
         }
 
         private void WriteDecrementedValueHandler(object sender, EventArgs e)
         {
-            Write(WriteMode.Dec, _data.value);
+            Write(WriteMode.Decrement, _data.value);
         }
 
         private void WriteValueEventHandler(object sender, EventArgs e)
         {
-            Write(WriteMode.Set, _data.value);
+            Write(WriteMode.Overwrite, _data.value);
         }
 
         private void WriteZeroEventHandler(object sender, EventArgs e)
         {
-            Write(WriteMode.Reset, 0);
+            Write(WriteMode.SingleBit, 0);
         }
 
         private void WriteOneEventHandler(object sender, EventArgs e)
         {
-            // Both the zero and the one handlers use Reset mode and differ only in the value they
+            // Both the zero and the one handlers use SingleBit mode and differ only in the value they
             // send.
-            Write(WriteMode.Reset, 1);
+            Write(WriteMode.SingleBit, 1);
         }
 
         private void InvertValueEventHandler(object sender, EventArgs e)

@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using ModBusPlusComponent;
-using ModBusPlusComponent.ModBusPlus;
+using static ModBusPlusComponent.ModBusPlus;
 
 namespace MBView.Controls.Updaters
 {

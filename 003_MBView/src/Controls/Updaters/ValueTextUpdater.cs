@@ -91,7 +91,7 @@ namespace MBView.Controls.Updaters
                 if (float.TryParse(_input.Text.Replace('.', ','), out var newValue))
                 {
                     var value = (int)(newValue * GetIntegerMul(_data.valueDisplayType));
-                    Write(WriteMode.Set, value);
+                    Write(WriteMode.Overwrite, value);
                 }
 
                 e.Handled = true;
