@@ -1,7 +1,7 @@
 /* Stand-in for a serial line's modem-control signals (DTR, RTS and the status lines). A pty has
  * none, so the ioctls with which Mono's SerialPort.Open sets DTR/RTS fail on it. Loaded with
- * LD_PRELOAD, this lets TIOCMBIS, TIOCMBIC and TIOCMGET succeed where the real call refuses, and
- * passes every other call through unchanged.
+ * LD_PRELOAD, this lets TIOCMBIS, TIOCMBIC, TIOCMSET and TIOCMGET succeed where the real call
+ * refuses, and passes every other call through unchanged.
  * Build: gcc -shared -fPIC -o stubs/libptymodem.so stubs/ptymodem.c -ldl */
 #define _GNU_SOURCE
 #include <dlfcn.h>
@@ -18,7 +18,7 @@ int ioctl(int fd, unsigned long request, ...)
     if (!real_ioctl)
         real_ioctl = (int (*)(int, unsigned long, ...))dlsym(RTLD_NEXT, "ioctl");
     int result = real_ioctl(fd, request, arg);
-    if (result == -1 && (request == TIOCMBIS || request == TIOCMBIC || request == TIOCMGET)) {
+    if (result == -1 && (request == TIOCMBIS || request == TIOCMBIC || request == TIOCMSET || request == TIOCMGET)) {
         if (request == TIOCMGET)
             *(int *)arg = TIOCM_DTR | TIOCM_RTS | TIOCM_CTS | TIOCM_DSR | TIOCM_CD;
         return 0;

@@ -47,7 +47,7 @@ namespace Modbus_Poll_CS
         private int _addressesVersion;
 
         private System.ComponentModel.IContainer components = null;
-        private System.Windows.Forms.Timer pollTimer;
+        internal System.Windows.Forms.Timer pollTimer;
         internal ComboBox portCombo;
         internal ComboBox baudCombo;
         internal NumericUpDown slaveIdBox;

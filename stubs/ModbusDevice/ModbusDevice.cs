@@ -10,10 +10,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
-static class ModbusDevice
+public class ModbusDevice
 {
-    private static readonly short[] Registers = new short[65536];
-    private static byte _slave = 1;
+    public readonly short[] Registers = new short[65536];
+    public byte Slave = 1;
 
     static int Main(string[] args)
     {
@@ -22,45 +22,51 @@ static class ModbusDevice
             Console.Error.WriteLine("usage: ModbusDevice PORT [slave=N] [ADDR=VALUE ...]");
             return 2;
         }
+        var device = new ModbusDevice();
         foreach (var arg in args)
         {
             var pair = arg.Split('=');
             if (pair.Length != 2) continue;
-            if (pair[0] == "slave") _slave = byte.Parse(pair[1]);
-            else Registers[ushort.Parse(pair[0])] = unchecked((short)int.Parse(pair[1]));
+            if (pair[0] == "slave") device.Slave = byte.Parse(pair[1]);
+            else device.Registers[ushort.Parse(pair[0])] = unchecked((short)int.Parse(pair[1]));
         }
         var listener = new TcpListener(IPAddress.Loopback, port);
         listener.Start();
-        Console.WriteLine($"ModbusDevice: slave {_slave} on 127.0.0.1:{port}");
+        Console.WriteLine($"ModbusDevice: slave {device.Slave} on 127.0.0.1:{port}");
         while (true)
         {
             var client = listener.AcceptTcpClient();
-            new Thread(() => Serve(client)) { IsBackground = true }.Start();
+            Console.WriteLine("connected " + client.Client.RemoteEndPoint);
+            new Thread(() =>
+            {
+                using (client)
+                {
+                    device.Serve(client.GetStream());
+                }
+            }) { IsBackground = true }.Start();
         }
     }
 
-    private static void Serve(TcpClient client)
+    /// <summary>
+    /// Answers the requests read from the stream until the peer closes it.
+    /// </summary>
+    public void Serve(Stream stream)
     {
-        Console.WriteLine("connected " + client.Client.RemoteEndPoint);
-        using (client)
-        using (var stream = client.GetStream())
+        try
         {
-            try
+            while (true)
             {
-                while (true)
-                {
-                    var answer = Answer(ReadFrame(stream));
-                    if (answer != null) stream.Write(answer, 0, answer.Length);
-                }
+                var answer = Answer(ReadFrame(stream));
+                if (answer != null) stream.Write(answer, 0, answer.Length);
             }
-            catch (EndOfStreamException)
-            {
-                Console.WriteLine("disconnected");
-            }
-            catch (IOException e)
-            {
-                Console.WriteLine("disconnected: " + e.Message);
-            }
+        }
+        catch (EndOfStreamException)
+        {
+            Console.WriteLine("disconnected");
+        }
+        catch (IOException e)
+        {
+            Console.WriteLine("disconnected: " + e.Message);
         }
     }
 
@@ -79,7 +85,7 @@ static class ModbusDevice
     /// <summary>
     /// Reads one request: 8 bytes, or for FC16 9 bytes and the byte count given in byte 6.
     /// </summary>
-    private static byte[] ReadFrame(Stream stream)
+    public static byte[] ReadFrame(Stream stream)
     {
         var head = Read(stream, new byte[7], 0, 7);
         var frame = new byte[head[1] == 0x10 ? 9 + head[6] : 8];
@@ -99,7 +105,7 @@ static class ModbusDevice
 
     private static ushort Word(byte[] frame, int at) => (ushort)(frame[at] << 8 | frame[at + 1]);
 
-    private static byte[] Answer(byte[] frame)
+    public byte[] Answer(byte[] frame)
     {
         var name = $"slave {frame[0]} FC{frame[1]} start {Word(frame, 2)}";
         if (Crc(frame, frame.Length - 2) != (frame[frame.Length - 2] | frame[frame.Length - 1] << 8))
@@ -107,7 +113,7 @@ static class ModbusDevice
             Console.WriteLine(name + ": wrong CRC, no answer");
             return null;
         }
-        if (frame[0] != _slave)
+        if (frame[0] != Slave)
         {
             Console.WriteLine(name + ": other slave, no answer");
             return null;
@@ -160,7 +166,7 @@ static class ModbusDevice
     /// <summary>
     /// Modbus CRC-16 (start 0xFFFF, reflected polynomial 0xA001) of the first length bytes.
     /// </summary>
-    private static int Crc(byte[] data, int length)
+    public static int Crc(byte[] data, int length)
     {
         int crc = 0xFFFF;
         for (int i = 0; i < length; i++)
