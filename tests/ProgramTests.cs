@@ -214,7 +214,10 @@ grf;10;40;80;20;B;;;1;val;;Arial;10;000000;1;;
             form.prevBtn.PerformClick();
             Assert.True(row.FileValue.Visible);
 
+            form.nextBtn.PerformClick();
             form.clearCompareBtn.PerformClick();
+            Assert.Equal("20", row.Index.Text);
+            form.prevBtn.PerformClick();
             Assert.False(row.FileValue.Visible);
             Assert.Equal(System.Drawing.SystemColors.ControlText, row.Description.ForeColor);
             Assert.DoesNotContain(form.Controls.OfType<Label>(), l => l.Text == "Dev2");

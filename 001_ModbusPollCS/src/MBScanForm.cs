@@ -386,7 +386,8 @@ namespace Modbus_Poll_CS
             compareBtn.Enabled = true;
             saveBtn.Enabled = true;
             graphicsBtn.Enabled = info.ControlsPages.Count > 0;
-            ClearCompare();
+            ResetCompare();
+            CreatePagesDisplay();
         }
 
         internal void OpenCompare(string path)
@@ -401,17 +402,23 @@ namespace Modbus_Poll_CS
             ShowPage();
         }
 
-        /// <summary>
-        /// Also redraws the page: Switch makes the next Display draw it again without marks.
-        /// </summary>
-        internal void ClearCompare()
+        private void ResetCompare()
         {
             _compareInfo = null;
             _compareTexts.Clear();
             _compareTexts.ResetColors();
             _fileTexts.ResetColors();
             clearCompareBtn.Enabled = false;
-            CreatePagesDisplay();
+        }
+
+        /// <summary>
+        /// Switch makes the next Display draw the same page again, now without marks.
+        /// </summary>
+        private void clearCompareBtn_Click(object sender, EventArgs e)
+        {
+            ResetCompare();
+            _pagesDisplay.Switch();
+            ShowPage();
         }
 
         /// <summary>
@@ -501,11 +508,6 @@ namespace Modbus_Poll_CS
         {
             var path = AskPath(new OpenFileDialog());
             if (path != null) OpenCompare(path);
-        }
-
-        private void clearCompareBtn_Click(object sender, EventArgs e)
-        {
-            ClearCompare();
         }
 
         private void saveBtn_Click(object sender, EventArgs e)
