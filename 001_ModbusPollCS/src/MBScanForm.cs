@@ -177,8 +177,7 @@ namespace Modbus_Poll_CS
                     .Where(_fileInfo.RegisterRows.ContainsKey)
                     .Select(a => _fileInfo.RegisterRows[a].GetInfo())
                     .Where(info => info != null && info.IsVisibilityControlledByAddress)
-                    .Select(info => info.VisibilityAddress.address)
-                    .ToList());
+                    .Select(info => info.VisibilityAddress.address));
             }
             if (_view != null)
             {
@@ -526,7 +525,7 @@ namespace Modbus_Poll_CS
 
         #region Graphics
 
-        internal void graphicsBtn_Click(object sender, EventArgs e)
+        private void graphicsBtn_Click(object sender, EventArgs e)
         {
             if (_view != null)
             {
