@@ -1,6 +1,5 @@
 using System;
 using MBView;
-using ModBusPlusComponent;
 using Modbus_Poll_CS.Layouts;
 
 namespace Modbus_Poll_CS;
@@ -23,18 +22,7 @@ class BinaryDisplay : DataDisplay
     /// </summary>
     public static int ParseBinary(string value) => Convert.ToInt32(value.Replace(" ", ""), 2);
 
-    public override void ValueRead(RegisterControls controls, int value)
-    {
-        controls.Value.Text = Utilities.FormatBinary(value);
-        MarkFileValue(controls, controls.Value.Text);
-    }
+    protected override string Format(int value) => Utilities.FormatBinary(value);
 
-    public override ModBusPlus.WriteSingleEventArgs ValueWrite(RegisterControls controls, string value)
-    {
-        return new ModBusPlus.WriteSingleEventArgs
-        {
-            Value = ParseBinary(value),
-            Address = new BitAddress(_info.Address.address, -1)
-        };
-    }
+    protected override int Parse(string value) => ParseBinary(value);
 }

@@ -84,9 +84,11 @@ class DataDisplay : IDisplayMode
         controls.Layout = state ? Layout : HiddenLayout.Layout;
     }
 
+    protected virtual string Format(int value) => value.ToString();
+
     public virtual void ValueRead(RegisterControls controls, int value)
     {
-        controls.Value.Text = value.ToString();
+        controls.Value.Text = Format(value);
         MarkFileValue(controls, controls.Value.Text);
     }
 
@@ -104,11 +106,13 @@ class DataDisplay : IDisplayMode
     /// <summary>
     /// int.Parse throws on empty or non-numeric text; RegisterControls.ValueWrite reports it.
     /// </summary>
+    protected virtual int Parse(string value) => int.Parse(value);
+
     public virtual ModBusPlus.WriteSingleEventArgs ValueWrite(RegisterControls controls, string value)
     {
         return new ModBusPlus.WriteSingleEventArgs
         {
-            Value = int.Parse(value),
+            Value = Parse(value),
             Address = new BitAddress(_info.Address.address, -1)
         };
     }
