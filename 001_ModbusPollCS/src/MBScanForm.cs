@@ -353,12 +353,15 @@ namespace Modbus_Poll_CS
 
         #region Files
 
-        private static string AskPath(FileDialog dialog)
+        /// <summary>
+        /// Asks for a file with the dialog and, unless cancelled, runs the job on its path.
+        /// </summary>
+        private static void WithPath(FileDialog dialog, Action<string> job)
         {
             dialog.Filter = "Описание устройства (*.csv)|*.csv|Все файлы|*.*";
             using (dialog)
             {
-                return dialog.ShowDialog() == DialogResult.OK ? dialog.FileName : null;
+                if (dialog.ShowDialog() == DialogResult.OK) job(dialog.FileName);
             }
         }
 
@@ -497,30 +500,6 @@ namespace Modbus_Poll_CS
             ShowStatus();
         }
 
-        private void openFileBtn_Click(object sender, EventArgs e)
-        {
-            var path = AskPath(new OpenFileDialog());
-            if (path != null) OpenFile(path);
-        }
-
-        private void compareBtn_Click(object sender, EventArgs e)
-        {
-            var path = AskPath(new OpenFileDialog());
-            if (path != null) OpenCompare(path);
-        }
-
-        private void saveBtn_Click(object sender, EventArgs e)
-        {
-            var path = AskPath(new SaveFileDialog());
-            if (path != null) SaveValues(path);
-        }
-
-        private void uploadBtn_Click(object sender, EventArgs e)
-        {
-            var path = AskPath(new OpenFileDialog());
-            if (path != null) UploadFile(path);
-        }
-
         #endregion
 
         #region Graphics
@@ -611,11 +590,11 @@ namespace Modbus_Poll_CS
             // 
             // files
             // 
-            openFileBtn = AddButton(8, 62, 120, "Открыть файл", openFileBtn_Click);
-            compareBtn = AddButton(136, 62, 120, "Сравнить", compareBtn_Click, false);
+            openFileBtn = AddButton(8, 62, 120, "Открыть файл", (s, e) => WithPath(new OpenFileDialog(), OpenFile));
+            compareBtn = AddButton(136, 62, 120, "Сравнить", (s, e) => WithPath(new OpenFileDialog(), OpenCompare), false);
             clearCompareBtn = AddButton(264, 62, 150, "Сбросить сравнение", clearCompareBtn_Click, false);
-            saveBtn = AddButton(422, 62, 140, "Сохранить значения", saveBtn_Click, false);
-            uploadBtn = AddButton(570, 62, 150, "Загрузить в прибор", uploadBtn_Click);
+            saveBtn = AddButton(422, 62, 140, "Сохранить значения", (s, e) => WithPath(new SaveFileDialog(), SaveValues), false);
+            uploadBtn = AddButton(570, 62, 150, "Загрузить в прибор", (s, e) => WithPath(new OpenFileDialog(), UploadFile));
             graphicsBtn = AddButton(728, 62, 100, "Графика", graphicsBtn_Click, false);
             var fileLabels = AddInfoLabels(90);
             _fileTexts = new ModelInfoTexts(fileLabels[0], fileLabels[1], fileLabels[2], fileLabels.Skip(3).ToArray());
