@@ -424,6 +424,18 @@ namespace Modbus_Poll_CS
         }
 
         /// <summary>
+        /// Reads all the addresses in one pass, under the poll lock; the reads also fill the
+        /// values that ModBusPlus keeps for bit writes.
+        /// </summary>
+        private Dictionary<int, int> ReadAll(IEnumerable<int> addresses)
+        {
+            lock (_modBusPlus)
+            {
+                return new ReceiverResolver(_modBusPlus.MaxPerRequest).Resolve(addresses).Receive(_modBusPlus, SlaveId);
+            }
+        }
+
+        /// <summary>
         /// Reads every register of the opened file in one pass and writes a description file with
         /// the values read; without a connection the file's own values are written.
         /// </summary>
@@ -431,16 +443,7 @@ namespace Modbus_Poll_CS
         {
             try
             {
-                Dictionary<int, int> values = null;
-                if (_modBusPlus.IsOpen)
-                {
-                    lock (_modBusPlus)
-                    {
-                        values = new ReceiverResolver(_modBusPlus.MaxPerRequest)
-                            .Resolve(_fileInfo.RegisterRows.Keys)
-                            .Receive(_modBusPlus, SlaveId);
-                    }
-                }
+                var values = _modBusPlus.IsOpen ? ReadAll(_fileInfo.RegisterRows.Keys) : null;
                 var lines = new List<string>
                 {
                     "name;" + _fileInfo.Name,
@@ -479,12 +482,7 @@ namespace Modbus_Poll_CS
                 var values = info.Registers.Values
                     .Where(r => r.T && r.Value != string.Empty)
                     .ToDictionary(r => r.Address, r => r.IsBinary ? BinaryDisplay.ParseBinary(r.Value) : int.Parse(r.Value));
-                lock (_modBusPlus)
-                {
-                    new ReceiverResolver(_modBusPlus.MaxPerRequest)
-                        .Resolve(values.Keys.Select(a => a.address))
-                        .Receive(_modBusPlus, SlaveId);
-                }
+                ReadAll(values.Keys.Select(a => a.address));
                 using (var form = new UploadForm(SlaveId, _modBusPlus, values, UploadDelay))
                 {
                     if (form.ShowDialog(this) == DialogResult.Cancel && form.Error != null)
