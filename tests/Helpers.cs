@@ -175,10 +175,11 @@ namespace ModbusPoll.Tests
         /// <summary>
         /// Raises a protected event method, such as OnClick, as a user's action would.
         /// </summary>
-        public static void Raise(Control control, string method)
+        public static void Raise(Control control, string method, EventArgs args = null)
         {
-            control.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { typeof(EventArgs) }, null)
-                .Invoke(control, new object[] { EventArgs.Empty });
+            args ??= EventArgs.Empty;
+            control.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic, null, new[] { args.GetType() }, null)
+                .Invoke(control, new object[] { args });
         }
 
         public static string TempFile(string text)

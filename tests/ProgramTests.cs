@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using MBView;
 using MBView.Controls;
@@ -30,8 +31,11 @@ reg;1960;;fa;T;;;777;Serial;;;
 msg;7;0;;Off;;
 msg;7;1;;On;;
 pag;0;Main
-grf;10;10;80;20;V;U0;0;;;;Arial;10;000000
+grf;10;10;80;20;V;U0;0;0;val;;Arial;10;000000
 grf;10;40;80;20;B;;;1;val;;Arial;10;000000;1;;
+grf;10;70;40;20;S;SN;;;;;Arial;10;000000;0;next;
+pag;1;Two
+grf;10;70;40;20;S;SP;;;;;Arial;10;000000;0;prev;
 ";
 
         private static string Values(MBScanForm form) =>
@@ -282,6 +286,22 @@ grf;10;40;80;20;B;;;1;val;;Arial;10;000000;1;;
 
             Ui.Raise(view.Controls.OfType<StaticPicture>().Single(), "OnClick");
             Assert.Equal(1, device[1]);
+
+            // The in-place editor writes on Enter; switching the page and then moving the focus
+            // away from the detached editor must not reach its disposed updater.
+            Ui.Raise(view.Controls.OfType<ValueText>().Single(), "OnClick");
+            var editor = view.Controls.OfType<TextBox>().Single();
+            editor.Text = "84";
+            Ui.Raise(editor, "OnKeyDown", new KeyEventArgs(Keys.Return));
+            Assert.Equal(84, device[0]);
+            Ui.Raise(view.Controls.OfType<ActionButton>().Single(), "OnClick");
+            Ui.Raise(view.Controls.OfType<ActionButton>().Single(), "OnClick");
+            var errors = new List<Exception>();
+            ThreadExceptionEventHandler onError = (s, e) => errors.Add(e.Exception);
+            Application.ThreadException += onError;
+            form.tcpBox.Focus();
+            Application.ThreadException -= onError;
+            Assert.Empty(errors);
 
             view.Close();
             Assert.Null(form.View);

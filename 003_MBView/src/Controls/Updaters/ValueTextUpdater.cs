@@ -133,5 +133,17 @@ namespace MBView.Controls.Updaters
         {
             Text.SetValue(value);
         }
+
+        public override void Dispose()
+        {
+            // The editor's handlers are attached only by this subclass, so they are removed here:
+            // a detached editor that loses the focus later must not reach a disposed updater.
+            if (_input != null)
+            {
+                _input.KeyDown -= HandleInput;
+                _input.LostFocus -= InputLostFocus;
+            }
+            base.Dispose();
+        }
     }
 }
