@@ -16,13 +16,15 @@ namespace ModbusPoll.Tests
 {
     /// <summary>
     /// The tests' device: a TcpListener on a free loopback port whose connections are answered by
-    /// the stand-in device's register table. Raw, when set, is sent instead of the answer.
+    /// the stand-in device's register table. Raw, when set, is sent instead of the answer; Split,
+    /// when set, sends the answer in two pieces, as a stream socket may deliver it.
     /// </summary>
     sealed class TestDevice : IDisposable
     {
         public readonly ModbusDevice Device = new ModbusDevice();
         public readonly List<byte[]> Frames = new List<byte[]>();
         public byte[] Raw;
+        public int Split;
         private readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
 
         public TestDevice(params (int address, int value)[] registers)
@@ -72,7 +74,10 @@ namespace ModbusPoll.Tests
                         var frame = ModbusDevice.ReadFrame(stream);
                         lock (Frames) Frames.Add(frame);
                         var answer = Raw ?? Device.Answer(frame);
-                        if (answer != null) stream.Write(answer, 0, answer.Length);
+                        if (answer == null) continue;
+                        stream.Write(answer, 0, Split);
+                        if (Split > 0) Thread.Sleep(50);
+                        stream.Write(answer, Split, answer.Length - Split);
                     }
                 }
             }

@@ -93,6 +93,14 @@ namespace ModbusPoll.Tests
             Assert.Equal("CRC error", mb.Status);
             device.Raw = new byte[] { 1, 6, 0, 1, 0, 3, 0, 0 };
             Assert.False(mb.Write(1, 1, (short)3));
+
+            // A device exception reply is 5 bytes long, and a reply may arrive in pieces.
+            device.Raw = new byte[] { 1, 0x83, 2, 0xC0, 0xF1 };
+            Assert.False(mb.Read(1, 0, 1, ref values));
+            Assert.EndsWith("исключение устройства 2", mb.Status);
+            device.Raw = null;
+            device.Split = 3;
+            Assert.True(mb.Read(1, 0, 10, ref values), mb.Status);
         }
 
         [Fact]
@@ -125,10 +133,14 @@ namespace ModbusPoll.Tests
             request[7] = (byte)(crc >> 8);
 
             var socket = new SocketCommunication(new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, 1), device.Port);
-            socket.Open();
-            socket.Send(request);
-            Assert.Equal(new byte[] { 1, 3, 2, 0x12, 0x34 }, socket.Receive(7).Take(5));
-            socket.Close();
+            // The transport connects again after Close.
+            for (int i = 0; i < 2; i++)
+            {
+                socket.Open();
+                socket.Send(request);
+                Assert.Equal(new byte[] { 1, 3, 2, 0x12, 0x34 }, socket.Receive(7).Take(5));
+                socket.Close();
+            }
 
             using var pty = new PtyBridge(device.Port);
             var serial = new SerialCommunication();

@@ -241,9 +241,23 @@ namespace ModBusPlusComponent
 
         private  void GetResponse(ref byte[] response)
         {
-            // A single Receive call into the fixed-size buffer. A receive timeout raises
-            // SocketException, which the callers catch.
-            _socket.Receive(response);
+            // TCP may deliver the reply in pieces, so receiving goes on until the buffer is full. A
+            // receive timeout raises SocketException, which the callers catch.
+            for (int read = 0; read < response.Length;)
+            {
+                int received = _socket.Receive(response, read, response.Length - read, SocketFlags.None);
+                // Zero means the device closed the connection.
+                if (received == 0) throw new SocketException((int)SocketError.ConnectionReset);
+                read += received;
+                // A device exception reply (function code with the high bit set) is 5 bytes:
+                // address, function, exception code and CRC. With a good CRC its code is reported;
+                // with a bad one the caller's CRC check fails on these 5 bytes.
+                if (read >= 5 && (response[1] & 0x80) != 0)
+                {
+                    Array.Resize(ref response, 5);
+                    if (CheckResponse(response)) throw new Exception($"исключение устройства {response[2]}");
+                }
+            }
         }
 
         public bool Read(byte slaveId, ushort start, ushort count, ref short[] ret)

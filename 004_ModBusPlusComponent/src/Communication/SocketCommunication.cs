@@ -6,7 +6,7 @@ namespace ModBusPlusComponent.Communication
 {
     public class SocketCommunication : ICommunication
     {
-        private readonly Socket _socket;
+        private Socket _socket;
         private IPEndPoint _endpoint;
 
         public Socket Socket => _socket;
@@ -38,6 +38,8 @@ namespace ModBusPlusComponent.Communication
         public void Close()
         {
             _socket.Close();
+            // A closed Socket cannot connect again, so a fresh one replaces it for the next Open.
+            _socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         }
 
         public void Open()
