@@ -57,6 +57,10 @@ grf;1;2;3;4;C;;2;2;;;Arial;10;
             var text = controls.Single(c => c.displayType == ControlData.DisplayType.T);
             Assert.Equal(new[] { (1, "One Two X"), (2, "!Alarm") }, text.states.Select(s => (s.value, s.text)));
             Assert.Equal(new[] { Color.FromArgb(255, 0, 0, 255), Color.Red }, text.states.Select(s => s.textColor));
+
+            // A control may have no states at all.
+            text.states = null;
+            new FileInfoPostProcessor(config).Process();
         }
 
         [Fact]
@@ -65,16 +69,29 @@ grf;1;2;3;4;C;;2;2;;;Arial;10;
             var data = new ControlData
             {
                 name = "grf", left = 10, top = 20, width = 30, height = 40,
-                displayType = ControlData.DisplayType.V, valueDisplayType = ControlData.ValueDisplayType.U1,
-                monitorAddress = new BitAddress("5.1"), writeMode = ControlData.WriteMode.Analog,
-                fontFamily = "Arial", fontSize = 12, foreColor = "00FF00",
+                displayType = ControlData.DisplayType.B, valueDisplayType = ControlData.ValueDisplayType.B2,
+                monitorAddress = new BitAddress("5.1"), writeMode = ControlData.WriteMode.Value,
+                fontFamily = "Arial", fontSize = 12.5f, foreColor = "00FF00", backColor = "FFFFFF",
+                alignment = ControlData.Alignment.Center, hasBorder = true,
                 states = new[] { new ControlData.State(1, "img", "text"), new ControlData.State(2, "", "two") }
             };
-            var read = Reader.ControlDataFromString(Writer.ControlDataToString(data), 7);
+            // The file's numbers keep a dot where the system's culture writes a comma.
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("ru-RU");
+            ControlData read;
+            try
+            {
+                read = Reader.ControlDataFromString(Writer.ControlDataToString(data), 7);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
             Assert.Equal((7, "grf", 10, 20, 30, 40), (read.id, read.name, read.left, read.top, read.width, read.height));
             Assert.Equal((data.displayType, data.valueDisplayType, data.writeMode), (read.displayType, read.valueDisplayType, read.writeMode));
             Assert.Equal((data.monitorAddress, BitAddress.Empty, BitAddress.Empty), (read.monitorAddress, read.writeAddress, read.visibilityAddress));
-            Assert.Equal(("Arial", 12f, "00FF00"), (read.fontFamily, read.fontSize, read.foreColor));
+            Assert.Equal(("Arial", 12.5f, "00FF00", "FFFFFF"), (read.fontFamily, read.fontSize, read.foreColor, read.backColor));
+            Assert.Equal((ControlData.Alignment.Center, true), (read.alignment, read.hasBorder));
             Assert.Equal(new[] { (1, "img", "text"), (2, "", "two") }, read.states.Select(s => (s.value, s.image, s.text)));
 
             Assert.Null(Reader.ControlDataFromString("grf;1;2", 0));
@@ -134,6 +151,23 @@ grf;1;2;3;4;C;;2;2;;;Arial;10;
             Assert.Equal("1. !Run", text.Text);
             view.Update(new Dictionary<int, int> { [4] = 9 });
             Assert.Equal("Состояние 9", text.Text);
+            // A batch without the register keeps the value shown.
+            view.Update(new Dictionary<int, int> { [5] = 1 });
+            Assert.Equal("Состояние 9", text.Text);
+        }
+
+        [Fact]
+        public void The_input_dialog_lists_the_range_of_a_control_without_states_and_writes_its_value()
+        {
+            using var form = new RegisterInputForm();
+            var values = new List<int>();
+            form.ValueChanged += (s, e) => values.Add(form.Value);
+            form.SetData(1, new ControlData { writeAddress = new BitAddress(5), regInfo = new RegisterInfo { Range = "0:Off,1:On" } }, RegisterInputForm.InputType.Digital);
+            var combo = form.Controls.OfType<System.Windows.Forms.ComboBox>().Single();
+            Assert.Equal(new[] { "0:Off", "1:On" }, combo.Items.Cast<string>());
+            combo.SelectedIndex = 1;
+            Ui.Raise(combo, "OnKeyPress", new System.Windows.Forms.KeyPressEventArgs('\r'));
+            Assert.Equal(new[] { 1 }, values);
         }
 
         [Fact]

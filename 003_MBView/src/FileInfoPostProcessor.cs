@@ -122,8 +122,8 @@ namespace MBView
 
             foreach (ControlData data in from page in _fileInfo.ControlsPages.Values from controlData in page.Controls select controlData)
             {
-                // This throws when any control still has null states.
-                foreach (ControlData.State controlState in data.states)
+                // A control without states has no texts to colour.
+                foreach (ControlData.State controlState in data.states ?? Array.Empty<ControlData.State>())
                 {
                     controlState.textColor = Colors.ColorFromString(data.foreColor, Color.Black);
                     // A leading "!" marks an alarm text, drawn in red whatever the fore colour.

@@ -29,7 +29,8 @@ namespace MBView
         {
             get
             {
-                if (!_images.TryGetValue(name, out WeakReference weakReference) || weakReference.Target == null)
+                // The target is read once, so a collection in between cannot turn it into null.
+                if (!_images.TryGetValue(name, out WeakReference weakReference) || !(weakReference.Target is Image cached))
                 {
                     // Throws when the file is missing or not an image; ImageProvider checks
                     // existence first.
@@ -38,7 +39,7 @@ namespace MBView
                     return img;
                 }
 
-                return weakReference.Target as Image;
+                return cached;
             }
         }
     }

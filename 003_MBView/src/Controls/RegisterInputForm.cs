@@ -105,9 +105,9 @@ namespace MBView.Controls
                     }
 
                     // The preselected item is the one whose state value equals the current value,
-                    // or none (-1). This assumes the combo items line up with the states; states
-                    // must not be null here.
-                    _combo.SelectedIndex = Array.FindIndex(states, (s) => s.value == current);
+                    // or none (-1). This assumes the combo items line up with the states; without
+                    // states nothing is preselected.
+                    _combo.SelectedIndex = states == null ? -1 : Array.FindIndex(states, (s) => s.value == current);
                     _description.Text = data.regInfo?.Description ?? string.Empty;
                     
                     _combo.Visible = true;
@@ -245,8 +245,9 @@ namespace MBView.Controls
                     var index = _combo.SelectedIndex;
                     if (index == -1) return;
                     // The list index maps back to a state, so items taken from the range text
-                    // still rely on states being in the same order.
-                    Value = _data.states[index].value;
+                    // still rely on states being in the same order; without states the value is
+                    // the number before the ':' of the range item.
+                    Value = _data.states != null ? _data.states[index].value : int.Parse(((string)_combo.Items[index]).Split(':')[0]);
                     break;
                 }
             }

@@ -12,6 +12,7 @@ namespace MBView.Controls
             if (state == null) {
                 // A value with no matching state shows a placeholder naming the value.
                 Text = $"Состояние {i}";
+                Visible = true;
                 return;
             }
             if (state.text != "")

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -52,7 +53,8 @@ namespace MBView.FileInfo
                 if (s == "") {
                     return 0;
                 }
-                if (!float.TryParse(s, out var res)) {
+                // The file's decimal separator is a dot, whatever the system's culture.
+                if (!float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var res)) {
                     throw new Exception("Expected float value, but got \"" + s + "\"");
                 }
                 return res;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -56,8 +57,7 @@ namespace MBView.FileInfo
         public const char Separator = ';';
 
         /// <summary>
-        /// Only V, L, P, T, G and A are written; every other type is written as empty and reloads
-        /// as None.
+        /// Each type is written as the reader's code for it; None is written as empty.
         /// </summary>
         public static string ControlDisplayTypeToString(ControlData.DisplayType type) {
             switch (type)
@@ -68,6 +68,11 @@ namespace MBView.FileInfo
             case ControlData.DisplayType.T: return "T";
             case ControlData.DisplayType.G: return "G";
             case ControlData.DisplayType.A: return "A";
+            case ControlData.DisplayType.Combo: return "C";
+            case ControlData.DisplayType.Rect: return "R";
+            case ControlData.DisplayType.ScreenButton: return "S";
+            case ControlData.DisplayType.B: return "B";
+            case ControlData.DisplayType.PageNumber: return "PN";
             case ControlData.DisplayType.None:
             default:
                 return string.Empty;
@@ -75,7 +80,7 @@ namespace MBView.FileInfo
         }
 
         /// <summary>
-        /// T0 and every type after S3 are written as empty, which reloads as T0.
+        /// T0 is written as empty, which reloads as T0.
         /// </summary>
         public static string ControlValueDisplayTypeToString(ControlData.ValueDisplayType type)
         {
@@ -89,6 +94,12 @@ namespace MBView.FileInfo
             case ControlData.ValueDisplayType.S1: return "S1";
             case ControlData.ValueDisplayType.S2: return "S2";
             case ControlData.ValueDisplayType.S3: return "S3";
+            case ControlData.ValueDisplayType.T1: return "T1";
+            case ControlData.ValueDisplayType.B1: return "B1";
+            case ControlData.ValueDisplayType.B2: return "B2";
+            case ControlData.ValueDisplayType.SL: return "SL";
+            case ControlData.ValueDisplayType.SN: return "SN";
+            case ControlData.ValueDisplayType.SP: return "SP";
             case ControlData.ValueDisplayType.T0:
             default:
                 return string.Empty;
@@ -96,8 +107,7 @@ namespace MBView.FileInfo
         }
 
         /// <summary>
-        /// Value, Increment and Decrement are not mapped and are written as empty, which reloads as
-        /// None.
+        /// None is written as empty, which reloads as None.
         /// </summary>
         public static string ControlWriteModeToString(ControlData.WriteMode mode)
         {
@@ -108,15 +118,30 @@ namespace MBView.FileInfo
             case ControlData.WriteMode.Invert: return "inv";
             case ControlData.WriteMode.Analog: return "ana";
             case ControlData.WriteMode.Digital: return "dig";
+            case ControlData.WriteMode.Value: return "val";
+            case ControlData.WriteMode.Increment: return "inc";
+            case ControlData.WriteMode.Decrement: return "dec";
             case ControlData.WriteMode.None:
             default:
                 return string.Empty;
             }
         }
 
+        public static string ControlAlignmentToString(ControlData.Alignment alignment)
+        {
+            switch (alignment)
+            {
+            case ControlData.Alignment.Center: return "C";
+            case ControlData.Alignment.Right: return "R";
+            case ControlData.Alignment.Left:
+            default:
+                return "L";
+            }
+        }
+
         /// <summary>
-        /// Field order must match ControlDataFromString. Alignment, border and background colour
-        /// are not written, so they reset to defaults on reload.
+        /// Field order must match ControlDataFromString: the font field carries the alignment and
+        /// a "1" for a border, the colour field the background colour after the fore colour.
         /// </summary>
         public static string ControlDataToString(ControlData data)
         {
@@ -132,15 +157,14 @@ namespace MBView.FileInfo
                 .Append(AddressToString(data.writeAddress))
                 .Append(ControlWriteModeToString(data.writeMode))
                 .Append(AddressToString(data.visibilityAddress))
-                .Append(data.fontFamily)
-                .Append(data.fontSize > 0 ? data.fontSize.ToString() : "")
-                .Append(data.foreColor);
+                .Append($"{data.fontFamily},{ControlAlignmentToString(data.alignment)}{(data.hasBorder ? ",1" : "")}")
+                .Append(data.fontSize > 0 ? data.fontSize.ToString(CultureInfo.InvariantCulture) : "")
+                .Append(data.backColor != "" ? $"{data.foreColor},{data.backColor}" : data.foreColor);
             if (data.states != null)
             {
                 foreach (var state in data.states)
                 {
-                    // Each state is written as value, image, text, while the reader expects value,
-                    // text, image.
+                    // Each state is written as value, image, text, the order the reader expects.
                     builder.Append(state.value)
                         .Append(state.image)
                         .Append(state.text);

@@ -58,7 +58,8 @@ namespace MBView.Controls.Updaters
         {
             _input.Visible = false;
             _isInput = false;
-            Text.Visible = true;
+            // The label comes back only while its visibility bit allows it.
+            Text.Visible = _isVisible;
         }
 
         private int GetIntegerMul(ControlData.ValueDisplayType type)

@@ -30,16 +30,15 @@ namespace MBView.Controls.ValueHandlers
         }
 
         /// <summary>
-        /// Returns 0 if key not found
+        /// Throws UpdaterKeyError if key not found, so the last known value is kept
         /// </summary>
         public int GetValueByAddress(Dictionary<int,int> data, int address)
         {
-            return data.TryGetValue(address, out var res) ? res : 0;
+            return data.TryGetValue(address, out var res) ? res : throw new Updaters.UpdaterKeyError(address);
         }
 
         public int GetValue(Dictionary<int,int> data, BitAddress address)
         {
-            // A missing register reads as 0 before the bit extraction.
             return address.GetValue(GetValueByAddress(data, address.address));
         }
     }
