@@ -27,6 +27,7 @@ reg;4;;op;;;;;Уровень доступа;;0:None,1:Op;
 reg;5;;;;hdn;;;Hidden;;;
 reg;6;;op;;3.0;;;Shown by bit;;;
 reg;7;;op;;;;;Pump;;;
+reg;8;;;T;;;1;State;;0:Idle,1:Busy;
 reg;1960;;fa;T;;;777;Serial;;;
 msg;7;0;;Off;;
 msg;7;1;;On;;
@@ -150,6 +151,10 @@ grf;10;70;40;20;S;SP;;;;;Arial;10;000000;0;prev;
             Ui.Raise(form.PageTitlesCombo, "OnSelectionChangeCommitted");
             Poll(1960);
             Assert.Equal("Serial", form.RegisterControls[0].Description.Text);
+            // Registers past the registration page's place in the list keep their block.
+            form.gotoBox.Text = "1985";
+            form.gotoBtn.PerformClick();
+            Poll(1980);
         }
 
         [Fact]
@@ -165,6 +170,12 @@ grf;10;70;40;20;S;SP;;;;;Arial;10;000000;0;prev;
             var frames = device.Frames.Count;
             Assert.Equal(new[] { "Error" }, Ui.Dialogs(() => form.RegisterControls[3].ValueWrite("")));
             Assert.Equal(new[] { "Error" }, Ui.Dialogs(() => form.RegisterControls[3].ValueWrite("4x")));
+            // Escape discards an edit, also when hiding the box takes the focus away.
+            var row = form.RegisterControls[4];
+            row.ActivateInput(null, EventArgs.Empty);
+            row.Input.Text = "77";
+            Ui.Raise(row.Input, "OnKeyDown", new KeyEventArgs(Keys.Escape));
+            Ui.Raise(row.Input, "OnLostFocus");
             Assert.Equal(frames, device.Frames.Count);
 
             device.Raw = new byte[8];
@@ -213,6 +224,10 @@ grf;10;70;40;20;S;SP;;;;;Arial;10;000000;0;prev;
             Assert.Equal("11", row.FileValue.Text);
             Assert.Equal(System.Drawing.Color.Red, row.Description.ForeColor);
             Assert.Equal(System.Drawing.Color.Red, form.Controls.OfType<Label>().Single(l => l.Text == "Dev2").ForeColor);
+            // A read-only choice that equals the file's value is not marked.
+            form.RegisterControls[8].ValueRead(1);
+            Assert.Equal("1:Busy", form.RegisterControls[8].FileValue.Text);
+            Assert.Equal(System.Drawing.SystemColors.ControlText, form.RegisterControls[8].FileValue.ForeColor);
 
             form.nextBtn.PerformClick();
             form.prevBtn.PerformClick();

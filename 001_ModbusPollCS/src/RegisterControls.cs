@@ -35,7 +35,8 @@ namespace Modbus_Poll_CS
             };
 
             // Picking a combo item writes at once. Return in the text box commits and Escape
-            // closes it. Losing focus also commits, but only if the text changed and is not empty.
+            // discards the edit. Losing focus also commits, but only if the text changed and is not
+            // empty.
             Combo.SelectionChangeCommitted += ComboItemSelected;
             Input.KeyDown += InputCommitWrite;
             Input.LostFocus += OnInputLostFocus;
@@ -123,6 +124,8 @@ namespace Modbus_Poll_CS
             }
             else if (e.KeyCode == Keys.Escape)
             {
+                // Cleared so that LostFocus, raised when the box is hidden, discards the edit.
+                Input.Text = "";
                 DeactivateInput(sender, e);
             }
         }

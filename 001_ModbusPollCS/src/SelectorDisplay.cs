@@ -187,11 +187,11 @@ namespace Modbus_Poll_CS
                 controls.Value.TextAlign = exists ? ContentAlignment.MiddleLeft : ContentAlignment.MiddleRight;
                 controls.Value.Text = exists ? item_s : val.ToString();
             }
-            // Compares the file text with the combo selection. For read-only rows SelectedItem is
-            // null, so a visible file value is always marked red.
+            // Compares the file text with the choice of the value read, which the combo selects
+            // for writable rows and the label shows for read-only ones.
             if (controls.FileValue.Visible && !controls.Combo.DroppedDown)
             {
-                controls.FileValue.ForeColor = controls.FileValue.Text != (controls.Combo.SelectedItem as string) ? Color.Red : SystemColors.ControlText;
+                controls.FileValue.ForeColor = controls.FileValue.Text != item_s ? Color.Red : SystemColors.ControlText;
             }
         }
 

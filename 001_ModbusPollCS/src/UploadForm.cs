@@ -106,8 +106,8 @@ namespace Modbus_Poll_CS
                         // A zero timeout polls the event without blocking.
                         if(_reset.WaitOne(0))
                         {
-                            // canceled
-                            DialogResult = DialogResult.Cancel;
+                            // canceled; the dialog is closed on its own thread
+                            this.Invoke(new Action(() => DialogResult = DialogResult.Cancel));
                             return;
                         }
                     }

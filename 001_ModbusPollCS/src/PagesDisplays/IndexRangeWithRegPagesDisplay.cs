@@ -124,8 +124,12 @@ namespace Modbus_Poll_CS.PagesDisplays {
         }
 
         public void SelectPageByRegister(int index) {
-            // Block arithmetic: register 45 selects page 2, which covers addresses 40-59.
+            // Block arithmetic: register 45 selects page 2, which covers addresses 40-59. From the
+            // registration page on, each block's page comes one later, past the inserted page.
             _curPage = index / PageStep;
+            if (_registerPage > 0 && _curPage >= _registerPage) {
+                _curPage++;
+            }
         }
 
         public void Update(Dictionary<int, int> data) {
