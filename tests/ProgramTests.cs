@@ -43,7 +43,7 @@ grf;10;70;40;20;S;SP;;;;;Arial;10;000000;0;prev;
             string.Join(",", form.RegisterControls.Select(c => c.Value.Text));
 
         [Fact]
-        public void P1_the_window_opens_with_20_default_rows_and_the_page_list()
+        public void The_window_opens_with_20_default_rows_and_the_page_list()
         {
             using var form = Ui.NewForm();
             Assert.Equal(20, form.RegisterControls.Length);
@@ -60,7 +60,7 @@ grf;10;70;40;20;S;SP;;;;;Arial;10;000000;0;prev;
         }
 
         [Fact]
-        public void P2_connects_over_a_serial_port_polls_and_disconnects()
+        public void Connects_over_a_serial_port_polls_and_disconnects()
         {
             using var device = new TestDevice((2, 22));
             using var pty = new PtyBridge(device.Port);
@@ -81,7 +81,7 @@ grf;10;70;40;20;S;SP;;;;;Arial;10;000000;0;prev;
         }
 
         [Fact]
-        public void P3_connects_over_TCP_and_a_bad_address_shows_an_error()
+        public void Connects_over_TCP_and_a_bad_address_shows_an_error()
         {
             using var device = new TestDevice((1, 11));
             using var form = Ui.Connected(device);
@@ -94,7 +94,7 @@ grf;10;70;40;20;S;SP;;;;;Arial;10;000000;0;prev;
         }
 
         [Fact]
-        public void P4_the_timer_polls_the_page_and_a_failed_read_blanks_the_rows()
+        public void The_timer_polls_the_page_and_a_failed_read_blanks_the_rows()
         {
             using var device = new TestDevice((0, 5), (19, -3));
             using var form = Ui.NewForm();
@@ -121,7 +121,7 @@ grf;10;70;40;20;S;SP;;;;;Arial;10;000000;0;prev;
         }
 
         [Fact]
-        public void P5_pages_through_registers_and_switches_to_the_registration_page_set()
+        public void Pages_through_registers_and_switches_to_the_registration_page_set()
         {
             using var device = new TestDevice();
             using var form = Ui.Connected(device);
@@ -158,7 +158,7 @@ grf;10;70;40;20;S;SP;;;;;Arial;10;000000;0;prev;
         }
 
         [Fact]
-        public void P6_a_row_writes_its_register_and_a_bad_entry_writes_nothing()
+        public void A_row_writes_its_register_and_a_bad_entry_writes_nothing()
         {
             using var device = new TestDevice();
             using var form = Ui.Connected(device);
@@ -184,7 +184,7 @@ grf;10;70;40;20;S;SP;;;;;Arial;10;000000;0;prev;
         }
 
         [Fact]
-        public void P7_an_opened_file_shows_its_rows_and_model_info()
+        public void An_opened_file_shows_its_rows_and_model_info()
         {
             using var device = new TestDevice((0, 12), (2, 6), (3, 0b0100), (4, 1), (6, 66), (7, 1));
             using var form = Ui.Connected(device);
@@ -214,7 +214,7 @@ grf;10;70;40;20;S;SP;;;;;Arial;10;000000;0;prev;
         }
 
         [Fact]
-        public void P8_a_compare_file_marks_file_values_and_descriptions_until_cleared()
+        public void A_compare_file_marks_file_values_and_descriptions_until_cleared()
         {
             using var form = Ui.NewForm();
             form.OpenFile(Ui.TempFile(DeviceFile));
@@ -243,7 +243,7 @@ grf;10;70;40;20;S;SP;;;;;Arial;10;000000;0;prev;
         }
 
         [Fact]
-        public void P9_without_a_connection_save_writes_the_file_values()
+        public void Without_a_connection_save_writes_the_file_values()
         {
             using var form = Ui.NewForm();
             form.OpenFile(Ui.TempFile(DeviceFile));
@@ -274,7 +274,7 @@ grf;10;70;40;20;S;SP;;;;;Arial;10;000000;0;prev;
         }
 
         [Fact]
-        public void P10_upload_writes_the_file_values_and_keeps_the_other_bits()
+        public void Upload_writes_the_file_values_and_keeps_the_other_bits()
         {
             using var device = new TestDevice((2, 0), (3, 0b1001));
             using var form = Ui.Connected(device);
@@ -288,7 +288,7 @@ grf;10;70;40;20;S;SP;;;;;Arial;10;000000;0;prev;
         }
 
         [Fact]
-        public void P11_the_graphics_window_shows_live_values_and_writes_to_the_device()
+        public void The_graphics_window_shows_live_values_and_writes_to_the_device()
         {
             using var device = new TestDevice((0, 321));
             using var form = Ui.Connected(device);
