@@ -112,7 +112,6 @@ namespace ModBusPlusComponent
         {
             //Function to calculate CRC  
             ushort CRCFull = 0xFFFF;
-            byte CRCHigh = 0xFF, CRCLow = 0xFF;
             
 
             // Skips the last two bytes, which hold the CRC slot. The same routine therefore builds
@@ -130,8 +129,8 @@ namespace ModBusPlusComponent
                         CRCFull = (ushort)(CRCFull ^ 0xA001);
                 }
             }
-            CRC[1] = CRCHigh = (byte)((CRCFull >> 8) & 0xFF);
-            CRC[0] = CRCLow = (byte)(CRCFull & 0xFF);
+            CRC[1] = (byte)((CRCFull >> 8) & 0xFF);
+            CRC[0] = (byte)(CRCFull & 0xFF);
         }
 
         /// <summary>

@@ -303,7 +303,6 @@ namespace ModBusPlusComponent
         {
             //Function to calculate CRC  
             ushort CRCFull = 0xFFFF;
-            byte CRCHigh = 0xFF, CRCLow = 0xFF;
 
 
             // Excludes the two trailing CRC bytes, so the routine serves both building and
@@ -321,8 +320,8 @@ namespace ModBusPlusComponent
                         CRCFull = (ushort)(CRCFull ^ 0xA001);
                 }
             }
-            CRC[1] = CRCHigh = (byte)((CRCFull >> 8) & 0xFF);
-            CRC[0] = CRCLow = (byte)(CRCFull & 0xFF);
+            CRC[1] = (byte)((CRCFull >> 8) & 0xFF);
+            CRC[0] = (byte)(CRCFull & 0xFF);
         }
 
         private bool CheckResponse(byte[] response)
