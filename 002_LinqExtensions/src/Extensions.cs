@@ -21,17 +21,17 @@ namespace LinqExtensions
         }
 
         public static int Find<T>(this IEnumerable<T> source,
-            IEnumerable<T> sequnce, int start = 0)
+            IEnumerable<T> sequence, int start = 0)
         {
             var n = source.Count();
-            var k = sequnce.Count();
+            var k = sequence.Count();
 
             for (int i = start; i < n; i++)
             {
                 // The source is enumerated again at every position, so it must yield the same
-                // items each time. An empty sequnce matches at start whenever start is below the
+                // items each time. An empty sequence matches at start whenever start is below the
                 // count, and a partial run at the end never matches.
-                if (source.Skip(i).Take(k).SequenceEqual(sequnce))
+                if (source.Skip(i).Take(k).SequenceEqual(sequence))
                     return i;
             }
 
