@@ -406,19 +406,19 @@ namespace MBView
             }
 
             // Messages for indexes with no register are dropped.
-            foreach (KeyValuePair<int, Dictionary<int, RegisterMessage>> kv in fileInfo.Messages.Where((KeyValuePair<int, Dictionary<int, RegisterMessage>> kv) => fileInfo.Registers.ContainsKey(kv.Key)))
+            foreach (KeyValuePair<int, Dictionary<int, RegisterMessage>> kv in fileInfo.Messages.Where(kv => fileInfo.Registers.ContainsKey(kv.Key)))
             {
                 fileInfo.Registers[kv.Key].Messages = kv.Value;
             }
 
-            foreach (List<ControlData> controls in fileInfo.ControlsPages.Values.Select((ControlsPage p) => p.Controls))
+            foreach (List<ControlData> controls in fileInfo.ControlsPages.Values.Select(p => p.Controls))
             {
                 // Controls end up in reverse file order within each page.
                 controls.Reverse();
-                foreach (ControlData control in controls.Where((ControlData c) => c.states != null))
+                foreach (ControlData control in controls.Where(c => c.states != null))
                 {
                     control.states = control.states
-                        .Select((ControlData.State s) =>
+                        .Select(s =>
                         {
                             // Image names become relative paths under ./Std/pngs with a .png
                             // extension; an empty name stays empty, meaning no image.
@@ -437,13 +437,13 @@ namespace MBView
             {
                 foreach (RegisterInfo info in fileInfo.Registers.Values)
                 {
-                    info.Access = (info.Access == 0) ? AccessLevel.Any : info.Access;
+                    info.Access = info.Access == AccessLevel.None ? AccessLevel.Any : info.Access;
                 }
             }
 
             // RegCount is at least highest address plus one, e.g. addresses up to 40 give 41 even
             // if "regs" said 30. Max throws when no registers were loaded.
-            fileInfo.RegCount = Math.Max(fileInfo.Registers.Max((KeyValuePair<int, RegisterInfo> kv) => kv.Key) + 1, fileInfo.RegCount);
+            fileInfo.RegCount = Math.Max(fileInfo.Registers.Max(kv => kv.Key) + 1, fileInfo.RegCount);
             new FileInfoPostProcessor(fileInfo).Process();
             return fileInfo;
         }

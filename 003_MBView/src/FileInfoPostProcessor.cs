@@ -51,16 +51,17 @@ namespace MBView
         public void Process()
         {
             //Get messages for each control
-            foreach (RegisterInfo info in _fileInfo.Registers.Values.Where((RegisterInfo info) => !info.Address.IsBit))
+            foreach (RegisterInfo info in _fileInfo.Registers.Values.Where(info => !info.Address.IsBit))
             {
                 //For each control where register address found, set register info for control
                 foreach ((ControlData controlData, BitAddress addr) in
-                    from a in (from page in _fileInfo.ControlsPages.Values from controlData in page.Controls select (page: page, controlData: controlData))
-                    select (page: a.page, controlData: a.controlData, addr: a.controlData.monitorAddress == a.controlData.writeAddress ? a.controlData.monitorAddress : a.controlData.writeAddress) into a
-                    select (prev: a, addr: (bool)a.addr ? a.addr : a.controlData.monitorAddress) into a
-                    select (prev: a, addr: (bool)a.addr ? a.addr : a.prev.controlData.writeAddress) into a
-                    where info.Address.address == a.addr.address
-                    select (controlData: a.prev.prev.controlData, addr: a.addr))
+                    from page in _fileInfo.ControlsPages.Values
+                    from controlData in page.Controls
+                    let preferred = controlData.monitorAddress == controlData.writeAddress ? controlData.monitorAddress : controlData.writeAddress
+                    let preferredOrMonitor = preferred ? preferred : controlData.monitorAddress
+                    let addr = preferredOrMonitor ? preferredOrMonitor : controlData.writeAddress
+                    where info.Address.address == addr.address
+                    select (controlData, addr))
                 {
                     // For matching, the write address is used when set, else the monitor address;
                     // if both are set and differ, the write address wins.
@@ -84,7 +85,7 @@ namespace MBView
                                 {
                                     // A state value already present gets its text replaced;
                                     // otherwise a copy is appended.
-                                    ControlData.State value = controlStates.FirstOrDefault((ControlData.State s) => s.value == controlState.value);
+                                    ControlData.State value = controlStates.FirstOrDefault(s => s.value == controlState.value);
                                     if (value != null)
                                     {
                                         value.text = controlState.text;
