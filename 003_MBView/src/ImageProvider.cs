@@ -9,7 +9,7 @@ namespace MBView
     /// </summary>
     public class ImageProvider
     {
-        public static readonly ImageProvider Provider = new ImageProvider("./Std/pngs/error.png");
+        public static readonly ImageProvider Provider = new ImageProvider(ErrorImagePath);
         public const string ErrorImagePath = "./Std/pngs/error.png";
 
         private readonly Image _defaultImage;

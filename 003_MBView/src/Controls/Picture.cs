@@ -15,8 +15,8 @@ namespace MBView.Controls
 
         public Picture(ControlData data) : base(data)
         {
-            // An image ending in "a.png" becomes a three-frame animation, "x.png"... for
-            // "fana.png" the frames are fana, fanb, fanc .png.
+            // An image ending in "a.png" becomes a three-frame animation: for "fana.png" the
+            // frames are fana.png, fanb.png and fanc.png.
             _idToImages = data.states.Select(s => {
                 if (s.image.EndsWith("a.png")) {
                     var baseImagePath = s.image.Substring(0, s.image.Length - 5);
@@ -43,7 +43,7 @@ namespace MBView.Controls
             }
             if (!_idToImages.TryGetValue(i, out var images))
             {
-                return "./Std/pngs/error.png";
+                return ImageProvider.ErrorImagePath;
             }
             if (_curImageIndex >= images.Length)
             {
