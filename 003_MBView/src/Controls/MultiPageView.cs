@@ -112,25 +112,25 @@ namespace MBView.Controls
                                 case ControlData.ValueDisplayType.SL:
                                     // Every page name goes into the list, with the current page
                                     // preselected.
-                                    var btn2 = new PagesButton(this, _pages.Select(p => p.Name).ToArray(), _curPage, c);
-                                    btn2.PageSelected += PageSelected;
-                                    Controls.Add(btn2);
+                                    var pagesButton = new PagesButton(this, _pages.Select(p => p.Name).ToArray(), _curPage, c);
+                                    pagesButton.PageSelected += PageSelected;
+                                    Controls.Add(pagesButton);
                                     break;
                                 case ControlData.ValueDisplayType.SN:
-                                    var btn3 = new ActionButton(c);
-                                    btn3.Click += NextPageClick;
-                                    Controls.Add(btn3);
+                                    var nextButton = new ActionButton(c);
+                                    nextButton.Click += NextPageClick;
+                                    Controls.Add(nextButton);
                                     break;
                                 case ControlData.ValueDisplayType.SP:
-                                    var btn4 = new ActionButton(c);
-                                    btn4.Click += PrevPageClick;
-                                    Controls.Add(btn4);
+                                    var prevButton = new ActionButton(c);
+                                    prevButton.Click += PrevPageClick;
+                                    Controls.Add(prevButton);
                                     break;
                                 default:
 
-                                    var btn5 = new ActionButton(c);
-                                    btn5.Click += Btn_Click;
-                                    Controls.Add(btn5);
+                                    var pageButton = new ActionButton(c);
+                                    pageButton.Click += PageButtonClick;
+                                    Controls.Add(pageButton);
                                     break;
                             }
 
@@ -141,7 +141,7 @@ namespace MBView.Controls
                 }
                 catch (Exception ex)
                 {
-                    new ErrorMessageBox(new Exception($"Error Occured during creating of control with name \"{c.name}\"", ex), MessageBoxButtons.OK, false).Show();
+                    new ErrorMessageBox(new Exception($"Error Occured during creating of control with name \"{c.name}\"", ex)).Show();
                 }
         }
 
@@ -150,7 +150,7 @@ namespace MBView.Controls
             SetPage(e.Index);
         }
 
-        private void Btn_Click(object sender, EventArgs e)
+        private void PageButtonClick(object sender, EventArgs e)
         {
             if (sender is ActionButton btn)
             {

@@ -50,9 +50,9 @@ namespace MBView.Controls
         {
             _lines = null;
             _top = 0;
-            foreach (Control mTooltip in _tooltips.Keys)
+            foreach (Control control in _tooltips.Keys)
             {
-                mTooltip.MouseWheel -= Control_MouseWheel;
+                control.MouseWheel -= Control_MouseWheel;
             }
             _tooltips.Clear();
             base.RemoveAll();
@@ -62,16 +62,15 @@ namespace MBView.Controls
         {
             if (_lines == null) return;
 
-            int temp = _top;
+            int oldTop = _top;
 
             // Top is kept so that a full window stays in view. For example, 40 lines with 15 shown
             // gives a top of 0 to 25.
             _top = Utilities.Clamp(_top + i, 0, Math.Max(_lines.Length - _numLines, 0));
             // The tooltip is only re-set when the window actually moved.
-            if (_top == temp) return;
+            if (_top == oldTop) return;
 
-            var tt = Text;
-            base.SetToolTip(control, tt);
+            base.SetToolTip(control, Text);
         }
 
         public new string Text

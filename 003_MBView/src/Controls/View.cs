@@ -143,7 +143,7 @@ namespace MBView.Controls
                 }
                 catch (Exception ex)
                 {
-                    new ErrorMessageBox(new Exception($"Error Occured during creating of control with name \"{data.name}\"",ex), MessageBoxButtons.OK, false).Show();
+                    new ErrorMessageBox(new Exception($"Error Occured during creating of control with name \"{data.name}\"",ex)).Show();
                 }
             }
         }

@@ -19,10 +19,10 @@ namespace MBView.Controls.ValueHandlers
         {
             if (_monitorAddress)
             {
-                var varuns = GetValueByAddress(values, _monitorAddress.address);
+                var registerValue = GetValueByAddress(values, _monitorAddress.address);
                 // Takes two bits starting at the monitored bit, giving 0..3. For example, 0b1100
                 // with bit 2 gives 3.
-                ValueAtMonitorAddress = (varuns >> _monitorAddress.bit) & 0b11;
+                ValueAtMonitorAddress = (registerValue >> _monitorAddress.bit) & 0b11;
             }
         }
 
