@@ -16,7 +16,7 @@ namespace MBView
         public bool IsRW => Access != AccessLevel.None;
         public bool T { get; set; }
         public BitAddress VisibilityAddress { get; set; } = BitAddress.Empty;
-        public bool IsVisibilityControlledByAddress => (bool)VisibilityAddress;
+        public bool IsVisibilityControlledByAddress => VisibilityAddress;
         public bool Hidden { get; set; }
         public bool IsPassword { get; set; }
         public string Value { get; set; } = string.Empty;

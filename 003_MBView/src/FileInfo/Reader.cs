@@ -254,8 +254,7 @@ namespace MBView.FileInfo
                 res.fontFamily = "Arial";
                 res.alignment = ControlData.Alignment.Left;
             }
-            var fontSize = reader.NextFloat();
-            res.fontSize = fontSize;
+            res.fontSize = reader.NextFloat();
             // Split always yields at least one element, so an empty field still takes case 1 and
             // sets foreColor to "".
             var colors = reader.NextString().Split(',');

@@ -68,7 +68,7 @@ namespace MBView.Controls.Updaters
                 var tooltip = GetTooltip();
                 if (tooltip != null)
                 {
-                    var t = new ScrollableToolTip(15);
+                    var t = new ScrollableToolTip(ScrollableToolTip.maxLines);
                     t.SetToolTip(control, tooltip);
                     _tooltip = t;
                 }
@@ -91,7 +91,7 @@ namespace MBView.Controls.Updaters
             
             // A click handler is attached only when a write mode is set and the write address is
             // valid; otherwise G and A elements are disabled so they cannot be clicked.
-            if (_data.writeMode != ControlData.WriteMode.None && (bool)_writeAddress)
+            if (_data.writeMode != ControlData.WriteMode.None && _writeAddress)
             {
                 _clickHandler = GetEventHandler(_data.writeMode);
                 _control.Click += _clickHandler;
@@ -119,9 +119,9 @@ namespace MBView.Controls.Updaters
         private string GetTooltip(int value = -1)
         {
             var addr = _data.monitorAddress == _data.writeAddress ? _data.monitorAddress : _data.writeAddress;
-            addr = (bool)addr ? addr : _data.monitorAddress;
-            addr = (bool)addr ? addr : _data.writeAddress;
-            if (!(bool)addr) return null;
+            addr = addr ? addr : _data.monitorAddress;
+            addr = addr ? addr : _data.writeAddress;
+            if (!addr) return null;
 
             var sb = new StringBuilder();
             sb.Append(string.Format("Рег. {0}", addr));
@@ -263,7 +263,7 @@ namespace MBView.Controls.Updaters
         private void HandleDigitalInput(object sender, EventArgs e)
             => HandleInput(RegisterInputForm.InputType.Digital);
 
-        public bool IsVisibilityControlledByBit => (bool)_visibilityAddress;
+        public bool IsVisibilityControlledByBit => _visibilityAddress;
 
         /// <summary>
         /// Built fresh on every call and in the order visibility, monitor, write, so one register
@@ -288,7 +288,7 @@ namespace MBView.Controls.Updaters
             }
             _valueHandler.UpdateValue(data);
             var value = _valueHandler.ValueAtMonitorAddress;
-            if ((bool)_monitorAddress)
+            if (_monitorAddress)
             {
                 OnValueUpdated(value);
 

@@ -24,8 +24,7 @@ namespace MBView.Controls.ValueHandlers
             // and the value stays unchanged.
             if (_monitorAddress)
             {
-                int value = GetValue(values, _monitorAddress);
-                ValueAtMonitorAddress = value;
+                ValueAtMonitorAddress = GetValue(values, _monitorAddress);
             }
         }
 
