@@ -23,8 +23,8 @@ namespace Modbus_Poll_CS
         private System.ComponentModel.IContainer components = null;
         private ProgressBar progressBar;
         private Button cancelBtn;
-        private Label label1;
-        private ManualResetEvent _reset = new ManualResetEvent(false);
+        private Label countLabel;
+        private ManualResetEvent _cancel = new ManualResetEvent(false);
         
         public UploadForm(byte slaveId, ModBusPlus mb, Dictionary<BitAddress, int> values, int delay)
         {
@@ -34,7 +34,7 @@ namespace Modbus_Poll_CS
             _delay = delay;
             InitializeComponent();
 
-            label1.Text = $"Найдено регистров: {_values.Count}";
+            countLabel.Text = $"Найдено регистров: {_values.Count}";
 
             this.Shown += StartUpload;
             FormClosing += UploadForm_FormClosing;
@@ -57,14 +57,14 @@ namespace Modbus_Poll_CS
 
         private void StartUpload(object sender, EventArgs e)
         {
-            _thread = new Thread((() => UploadThread()));
+            _thread = new Thread(UploadThread);
             _thread.Start();
         }
 
         private void CancelUpload()
         {
             // The event is never reset, so once cancel is set it stays set.
-            _reset.Set();
+            _cancel.Set();
         }
 
         private void OnUploadDone(Exception error)
@@ -104,7 +104,7 @@ namespace Modbus_Poll_CS
                         Thread.Sleep(_delay);
 
                         // A zero timeout polls the event without blocking.
-                        if(_reset.WaitOne(0))
+                        if(_cancel.WaitOne(0))
                         {
                             // canceled; the dialog is closed on its own thread
                             this.Invoke(new Action(() => DialogResult = DialogResult.Cancel));
@@ -147,7 +147,7 @@ namespace Modbus_Poll_CS
         {
             progressBar = new ProgressBar();
             cancelBtn = new Button();
-            label1 = new Label();
+            countLabel = new Label();
             SuspendLayout();
             // 
             // progressBar
@@ -167,21 +167,21 @@ namespace Modbus_Poll_CS
             cancelBtn.UseVisualStyleBackColor = true;
             cancelBtn.Click += cancelBtn_Click;
             // 
-            // label1
+            // countLabel
             // 
-            label1.AutoSize = true;
-            label1.Location = new Point(53, 31);
-            label1.Name = "label1";
-            label1.Size = new Size(35, 13);
-            label1.TabIndex = 2;
-            label1.Text = "label1";
+            countLabel.AutoSize = true;
+            countLabel.Location = new Point(53, 31);
+            countLabel.Name = "countLabel";
+            countLabel.Size = new Size(35, 13);
+            countLabel.TabIndex = 2;
+            countLabel.Text = "countLabel";
             // 
             // UploadForm
             // 
             AutoScaleDimensions = new SizeF(6F, 13F);
             AutoScaleMode = AutoScaleMode.Font;
             ClientSize = new Size(423, 142);
-            Controls.Add(label1);
+            Controls.Add(countLabel);
             Controls.Add(cancelBtn);
             Controls.Add(progressBar);
             Name = "UploadForm";
