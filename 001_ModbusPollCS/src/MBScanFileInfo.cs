@@ -7,7 +7,7 @@ namespace Modbus_Poll_CS
     class MBScanFileInfo : FileConfig
     {
         public Dictionary<int, IRowDisplay> RegisterRows { get; set; } = new Dictionary<int, IRowDisplay>();
-        public new static MBScanFileInfo FromFile(string path)
+        public static MBScanFileInfo FromFile(string path)
         {
             var fileInfo = FileConfig.FromFile<MBScanFileInfo>(path);
             // Every register gets a row by address; Add throws if two registers share an address.

@@ -4,7 +4,6 @@ using System;
 using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
-using ModbusPoll = ModBusPlusComponent.ModBusPlus;
 
 
 
@@ -103,7 +102,7 @@ namespace Modbus_Poll_CS
             // Takes the first entry whose text begins with the decimal digits of the value, so 12
             // also matches an entry starting "123"; entry order decides which one wins. With no
             // match, the previous text stays shown.
-            foreach (string item in _items.Where((string item) => item.StartsWith(val)))
+            foreach (string item in _items.Where(item => item.StartsWith(val)))
             {
                 controls.Value.Text = item;
                 return;
@@ -114,10 +113,10 @@ namespace Modbus_Poll_CS
         /// The typed text becomes the register value with no mapping to the entry list; int.Parse
         /// throws on empty or non-numeric input.
         /// </summary>
-        public ModbusPoll.WriteSingleEventArgs ValueWrite(RegisterControls controls, string value)
+        public ModBusPlus.WriteSingleEventArgs ValueWrite(RegisterControls controls, string value)
         {
             // пароли пишутся как есть
-            return new ModbusPoll.WriteSingleEventArgs
+            return new ModBusPlus.WriteSingleEventArgs
             {
                 Value = int.Parse(value),
                 Address = new BitAddress(_info.Address.address, -1)

@@ -41,11 +41,11 @@ namespace Modbus_Poll_CS
             Input.KeyDown += InputCommitWrite;
             Input.LostFocus += OnInputLostFocus;
 
-            _toolTip = new ScrollableToolTip(15)
+            _toolTip = new ScrollableToolTip(ScrollableToolTip.maxLines)
             {
                 InitialDelay = 250
             };
-            _compareToolTip = new ScrollableToolTip(15)
+            _compareToolTip = new ScrollableToolTip(ScrollableToolTip.maxLines)
             {
                 InitialDelay = 250
             };

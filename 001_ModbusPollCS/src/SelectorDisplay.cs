@@ -154,10 +154,9 @@ namespace Modbus_Poll_CS
 
         public void ValueRead(RegisterControls controls, int val)
         {
-            var str = Convert.ToString(val);
-            controls.Value.Text = str;
+            controls.Value.Text = Convert.ToString(val);
             var item = GetItem(val, _items);
-            var item_s = item.Value;
+            var itemText = item.Value;
             var index = item.Key;
             bool exists = index != -1;
             if (_info.IsRW)
@@ -185,13 +184,13 @@ namespace Modbus_Poll_CS
             else
             {
                 controls.Value.TextAlign = exists ? ContentAlignment.MiddleLeft : ContentAlignment.MiddleRight;
-                controls.Value.Text = exists ? item_s : val.ToString();
+                controls.Value.Text = exists ? itemText : val.ToString();
             }
             // Compares the file text with the choice of the value read, which the combo selects
             // for writable rows and the label shows for read-only ones.
             if (controls.FileValue.Visible && !controls.Combo.DroppedDown)
             {
-                controls.FileValue.ForeColor = controls.FileValue.Text != item_s ? Color.Red : SystemColors.ControlText;
+                controls.FileValue.ForeColor = controls.FileValue.Text != itemText ? Color.Red : SystemColors.ControlText;
             }
         }
 

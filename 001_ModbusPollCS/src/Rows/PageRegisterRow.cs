@@ -70,8 +70,7 @@ namespace Modbus_Poll_CS.Rows {
                 throw new Exception($"Couldnt find value for register {index}");
             }
 
-            int value2 = values[index];
-            controls.ValueRead(value2);
+            controls.ValueRead(values[index]);
         }
 
         /// <summary>
