@@ -160,7 +160,7 @@ namespace MBView.Controls
 
         #region OnPageSelected
 
-        private const int BottomMargin = 20;
+        private const int RightMargin = 20;
 
         private class PagesButton : PictureBase
         {
@@ -195,7 +195,7 @@ namespace MBView.Controls
                 // The list is centred under the button when possible. Near the right edge it is
                 // pinned inside the view; near the left edge it starts at x = 0.
                 if (_view.Width < Location.X + width / 2)
-                    _pages.Location = new Point(_view.Width - width - BottomMargin, Location.Y);
+                    _pages.Location = new Point(_view.Width - width - RightMargin, Location.Y);
                 else if (Location.X < width / 2)
                     _pages.Location = new Point(0, Location.Y);
                 else

@@ -8,14 +8,14 @@ namespace MBView.Controls.Updaters
     {
         public ComboBoxUpdater(View view, ControlData data, Controls.ComboBox control) : base(view, data, control)
         {
-            control.SelectionChangeCommitted += Control_SelectedValueChanged;
+            control.SelectionChangeCommitted += Control_SelectionChangeCommitted;
         }
 
         /// <summary>
         /// The selected index is used as an index into _data.states, so the combo items must be in
         /// the same order as the states. -1 means nothing is selected.
         /// </summary>
-        private void Control_SelectedValueChanged(object sender, EventArgs e)
+        private void Control_SelectionChangeCommitted(object sender, EventArgs e)
         {
             var idx = Combo.SelectedIndex;
             if (idx == -1) return;
@@ -41,7 +41,7 @@ namespace MBView.Controls.Updaters
         {
             // This handler is attached only by this subclass, so it is removed here before the
             // base class clears _control.
-            Combo.SelectionChangeCommitted -= Control_SelectedValueChanged;
+            Combo.SelectionChangeCommitted -= Control_SelectionChangeCommitted;
             base.Dispose();
         }
     }
